@@ -428,7 +428,7 @@ namespace RotaInstaller
   </header>
 
   <!-- Main View -->
-  <div id=""main-view"" class=""main-container"">
+  <div id=""main-view"" class=""main-container"" style=""display: none;"">
     <!-- Left: Cart Items -->
     <div class=""cart-section"">
       <div class=""cart-title"">Alışveriş Sepeti</div>
