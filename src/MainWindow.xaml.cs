@@ -495,6 +495,7 @@ namespace RotaInstaller
   <script>
     // WebSocket Setup
     let socket;
+    let successTimer;
     const host = window.location.host || 'localhost:15900';
     const gatewayUrl = 'ws://' + host;
 
@@ -598,8 +599,8 @@ namespace RotaInstaller
         document.getElementById('success-amount').innerText = (data.total || 0).toFixed(2) + ' ' + data.currency;
         overlay.classList.add('active');
         
-        // Return to idle state after 5 seconds
-        setTimeout(() => {
+        // Return to idle state after 5 seconds, unless a newer message clears the timer first
+        successTimer = setTimeout(() => {
           overlay.classList.remove('active');
           document.getElementById('main-view').style.display = 'none';
           document.getElementById('idle-view').style.display = 'flex';
@@ -609,6 +610,7 @@ namespace RotaInstaller
     }
 
     function hideAllOverlays() {
+      clearTimeout(successTimer);
       document.getElementById('progress-overlay').classList.remove('active');
       document.getElementById('success-overlay').classList.remove('active');
     }
