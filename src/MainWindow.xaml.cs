@@ -19,7 +19,7 @@ namespace RotaInstaller
         /// </summary>
         private string InstallationPath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            "Programs", "Rota POS");
+            "Programs", AppName);
 
         // Web tabanlı Müşteri Ekranı HTML içeriği
         private const string CustomerDisplayHtml = @"<!DOCTYPE html>
